@@ -13,6 +13,11 @@ using System.Windows.Media.Imaging;
 
 namespace PQTimelineTool
 {
+    public delegate void ADDMETHOD(MyEvent me);
+    public delegate void MODIFYMETHOD(MyEvent me);
+    public delegate void DELETEMETHOD(MyEvent me);
+    public delegate void CANCELMETHOD();
+
     /// <summary>
     /// Interaction logic for NodeEditor.xaml
     /// </summary>
