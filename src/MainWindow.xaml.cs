@@ -246,6 +246,7 @@ namespace PQTimelineTool
             for (int i = myGrid.Children.Count - 1; i >= 2; i--)
                 myGrid.Children.RemoveAt(i);
 
+            nodes.Clear();
             if (myevents.Count == 0)
                 return;
 
@@ -258,7 +259,8 @@ namespace PQTimelineTool
                 n.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                 n.Margin = new Thickness(280, 0, 0, 0);
                 n.MouseDown += new MouseButtonEventHandler(node_MouseDown);
-
+                n.Tag = myevents[0].dt;
+                nodes.Add(n);
 
                 // btAdd is moved with zero-length animations because an applied animation keeps
                 // overriding the local Margin. Every later move of the button has to go through
@@ -276,7 +278,6 @@ namespace PQTimelineTool
                 // passed to node.
                 bool direct = true;
 
-                nodes.Clear();
                 for (int i = 0; i < myevents.Count; i++)
                 {
                     node n = new node(myevents[i],direct);
