@@ -620,6 +620,7 @@ namespace PQTimelineTool
         private void ShowIoGrid(bool isOpen)
         {
             this.ioGrid.Visibility = Visibility.Visible;
+            saveGrid.Children.Clear();
             string curr = Environment.CurrentDirectory;
             // Every subfolder of the current directory except temp is listed as a saved timeline.
             string[] dirs = Directory.GetDirectories(curr).Where(p=>p.Substring(p.LastIndexOf("\\") + 1) != "temp").ToArray();
