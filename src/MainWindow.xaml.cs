@@ -165,7 +165,7 @@ namespace PQTimelineTool
                 if (dis + 400 > myGrid.ActualWidth)
                 {
                     myGrid.Width = dis + 400;
-                    myLine.Width = dis + 400;
+                    myLine.X2 = dis + 400;
                 }
 
                 if (myGrid.Width > this.Width)
@@ -322,6 +322,7 @@ namespace PQTimelineTool
                 if (l + 400> myGrid.ActualWidth)
                 {
                     myGrid.Width = l + 400;
+                    myLine.X2 = l + 400;
                     sv.ScrollToHorizontalOffset(myGrid.Width - this.Width);
                     Console.WriteLine(sv.HorizontalOffset);
                 }
