@@ -400,6 +400,11 @@ namespace PQTimelineTool
                         nextAction = "open";
                     }
                 }
+                else
+                {
+                    this.ShowIoGrid(true);
+                    nextAction = "";
+                }
             }
             else
             {
@@ -561,6 +566,8 @@ namespace PQTimelineTool
                         nextAction = "close";
                     }
                 }
+                else
+                    this.Close();
             }
             else
                 this.Close();
@@ -609,6 +616,11 @@ namespace PQTimelineTool
                         this.ShowIoGrid(false);
                         nextAction = "new";
                     }
+                }
+                else
+                {
+                    Clear();
+                    WorkPath = tempDir;
                 }
             }
             else
