@@ -705,12 +705,12 @@ namespace PQTimelineTool
         {
             if (tbIoTitle.Text == "Open")
             {
-                // Cleared first because Open appends to myevents, which would otherwise merge with
-                // the current events.
-                this.Clear();
                 string path = Environment.CurrentDirectory + "\\" + tbFile.Text;
                 if(tbFile.Text.Trim() != "" && Directory.Exists(path))
                 {
+                    // Cleared first because Open appends to myevents, which would otherwise merge
+                    // with the current events.
+                    this.Clear();
                     WorkPath = path;
                     this.Open();
                 }
