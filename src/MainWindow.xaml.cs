@@ -734,6 +734,9 @@ namespace PQTimelineTool
                 else
                 {
                     MessageBox.Show("invalid timeline name.");
+                    // The panel stays open, and a deferred new, open or close waits, until a
+                    // valid name is given or Cancel is pressed.
+                    return;
                 }
             }
 
