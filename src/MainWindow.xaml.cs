@@ -231,6 +231,9 @@ namespace PQTimelineTool
             if (myevents.Contains(me))
             {
                 myevents.Remove(me);
+                // Modify keeps myevents in the nodes' child order, so an edited date may have left
+                // it unsorted; Arrange needs it sorted by date.
+                myevents = myevents.OrderBy(f => f.dt).ToList();
                 Arrange();
 
                 isModify = true;
