@@ -184,6 +184,9 @@ namespace PQTimelineTool
                         offx += this.Width / 2;
                         flag = true;
                     }
+                    // Keep the target inside the scrollable range, 0 to myGrid.Width minus the
+                    // window width, so that the scroll timer below reaches it and stops.
+                    offx = Math.Max(0, Math.Min(offx, myGrid.Width - this.Width));
                     if (flag)
                     {
                         DispatcherTimer dt = new DispatcherTimer();
