@@ -454,6 +454,11 @@ namespace PQTimelineTool
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                // Tell the user, and drop what was half loaded and the folder, so that no later
+                // crop or save writes over the timeline that could not be read.
+                MessageBox.Show("The timeline can not be opened: " + e.Message);
+                Clear();
+                WorkPath = tempDir;
             }
         }
 
