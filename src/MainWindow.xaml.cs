@@ -518,9 +518,11 @@ namespace PQTimelineTool
 
         private void btExport_MouseDown_1(object sender, MouseButtonEventArgs e)
         {
-            // copy files to usb disk.
+            // copy files to usb disk. An unnamed timeline is only written to the scratch folder,
+            // so it stays unsaved.
             Save(false);
-            isModify = false;
+            if (WorkPath != tempDir)
+                isModify = false;
 
             DriveInfo[] drvs = System.IO.DriveInfo.GetDrives(); 
             bool noDevice = true;
