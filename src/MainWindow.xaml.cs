@@ -551,8 +551,9 @@ namespace PQTimelineTool
                             File.Copy(path, root + "\\images\\" + path.Substring(path.LastIndexOf("\\") + 1), true);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show("The export failed: " + ex.Message);
                         break;
                     }
                     break;
