@@ -736,8 +736,10 @@ namespace PQTimelineTool
             else if (tbIoTitle.Text == "Save")
             {
                 string path = Environment.CurrentDirectory + "\\" + tbFile.Text;
-                // temp is refused because it is the scratch folder.
-                if(tbFile.Text.Trim() != "" && tbFile.Text.Trim() != "temp")
+                // temp is refused because it is the scratch folder, and so is a name with a
+                // character that a folder name can't hold (such as a title's ':'), on which
+                // CreateDirectory would throw.
+                if(tbFile.Text.Trim() != "" && tbFile.Text.Trim() != "temp" && tbFile.Text.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
