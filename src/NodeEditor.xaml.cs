@@ -441,8 +441,10 @@ namespace PQTimelineTool
             System.IO.MemoryStream stream = new MemoryStream();
             pbe.Save(stream);
             stream.Flush();
-            // The PNG round trip passes the WPF crop to System.Drawing. Image.FromStream needs the
-            // stream to stay open while the image is used.
+            stream.Position = 0;
+            // The PNG round trip passes the WPF crop to System.Drawing. Image.FromStream reads from
+            // the stream's position, so it is rewound to the PNG's start, and needs the stream to
+            // stay open while the image is used.
             System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
 
             int tag = (int)cutImg.Tag;
