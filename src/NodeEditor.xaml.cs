@@ -502,6 +502,9 @@ namespace PQTimelineTool
             // number.
             string realpath = @"\images\" + "timeline" + (Count++).ToString() + ".png";
             bitmap.Save(path + realpath, System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Dispose();
+            image.Dispose();
+            stream.Close();
 
             if (tag == 0)
             {
