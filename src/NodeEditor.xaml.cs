@@ -508,8 +508,15 @@ namespace PQTimelineTool
 
             if (tag == 0)
             {
-                // A newly placed picture is never featured at first.
+                // A newly placed picture is never featured at first. Replacing the featured
+                // picture also clears the featured slot and the event's icon path, as deleting it
+                // does.
                 mevent.images[index] = new FeatureImage(realpath, false);
+                if (featureIndex == index)
+                {
+                    featureIndex = -1;
+                    mevent.icon = "";
+                }
                 imgs[index].Source = cb;
                 imgs[index].Tag = path + realpath;
                 imgFeature.Visibility = Visibility.Visible;
