@@ -545,7 +545,8 @@ namespace PQTimelineTool
                         Directory.CreateDirectory(root);
                         File.Copy(WorkPath + "\\timeline.xml", root + "\\timeline.xml", true);
                         Directory.CreateDirectory(root + "\\images");
-                        String[] paths = Directory.GetFiles(WorkPath + "\\images");
+                        // A timeline without pictures has no images folder to copy from.
+                        String[] paths = Directory.Exists(WorkPath + "\\images") ? Directory.GetFiles(WorkPath + "\\images") : new String[0];
                         foreach (string path in paths)
                         {
                             File.Copy(path, root + "\\images\\" + path.Substring(path.LastIndexOf("\\") + 1), true);
