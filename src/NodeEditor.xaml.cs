@@ -167,26 +167,26 @@ namespace PQTimelineTool
             cutImg.Source = bi;
             double w;
             double h;
-            double w0 = (double)this.ActualWidth;
+            double w0 = this.ActualWidth;
             // myGrid's top and bottom margins (0 and 80) leave room for the crop buttons. h0 is
             // the height the picture can fill.
-            double h0 = (double)this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom;
+            double h0 = this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom;
             // This reproduces cutImg's Uniform stretch. Example: control 1600x900 gives h0 = 820.
             // A 4000x2000 picture (2.0 > 1.95) is then shown at 1600x800.
-            if ((double)bi.PixelWidth / bi.PixelHeight > (double)w0 / h0)
+            if ((double)bi.PixelWidth / bi.PixelHeight > w0 / h0)
             {
                 w = w0;
-                h = (double)w0 * bi.PixelHeight / bi.PixelWidth;
+                h = w0 * bi.PixelHeight / bi.PixelWidth;
             }
             else
             {
                 h = h0;
-                w = (double)h0 * bi.PixelWidth / bi.PixelHeight;
+                w = h0 * bi.PixelWidth / bi.PixelHeight;
             }
             // The window keeps the target ratio and fills the shown picture on one axis, so it can
             // only slide along the other. Example: 800/1600 = 0.5 < 0.75 gives a window of
             // 1066.67x800 that moves sideways.
-            if ((double)h / w > ratio)
+            if (h / w > ratio)
             {
                 realw = w;
                 realh = w * ratio;
@@ -194,7 +194,7 @@ namespace PQTimelineTool
                 // lastCursor is restored on mouse up, since mouse down switches to Arrow.
                 lastCursor = this.Cursor;
             }
-            else if ((double)h / w < ratio)
+            else if (h / w < ratio)
             {
                 realw = h / ratio;
                 realh = h;
@@ -390,26 +390,26 @@ namespace PQTimelineTool
                 // dy is reset on each move, so the offset grows by the step since the last event.
                 dy = e.GetPosition(myGrid).Y;
                 //set limitation
-                if (posy + realh > ((double)cutImg.ActualHeight + this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom) / 2)
+                if (posy + realh > (cutImg.ActualHeight + this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom) / 2)
                 {
-                    posy = ((double)cutImg.ActualHeight + this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom) / 2 - realh;
+                    posy = (cutImg.ActualHeight + this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom) / 2 - realh;
                 }
-                else if (posy < ((double)this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2)
+                else if (posy < (this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2)
                 {
-                    posy = ((double)this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2;
+                    posy = (this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2;
                 }
             }
             else if (cutImg.ActualWidth > realw + 0.5)
             {
                 posx += e.GetPosition(myGrid).X - dx;
                 dx = e.GetPosition(myGrid).X;
-                if (posx + realw > ((double)this.ActualWidth + cutImg.ActualWidth) / 2)
+                if (posx + realw > (this.ActualWidth + cutImg.ActualWidth) / 2)
                 {
-                    posx = ((double)cutImg.ActualWidth + this.ActualWidth) / 2 - realw;
+                    posx = (cutImg.ActualWidth + this.ActualWidth) / 2 - realw;
                 }
-                else if (posx < ((double)this.ActualWidth - cutImg.ActualWidth) / 2)
+                else if (posx < (this.ActualWidth - cutImg.ActualWidth) / 2)
                 {
-                    posx = ((double)this.ActualWidth - cutImg.ActualWidth) / 2;
+                    posx = (this.ActualWidth - cutImg.ActualWidth) / 2;
                 }
             }
             SetMask(posx, posy, realw, realh);
@@ -431,8 +431,8 @@ namespace PQTimelineTool
             // offset, then scale by PixelWidth/ActualWidth. Example: (266.67 - 0) * 2.5 gives x =
             // 666 and width 2666. y = (10 - 10) * 2.5 = 0 and height 2000. The casts truncate.
             System.Windows.Int32Rect region = new System.Windows.Int32Rect(
-                (int)((posx - ((double)this.ActualWidth - cutImg.ActualWidth) / 2) * bi.PixelWidth / cutImg.ActualWidth),
-                (int)((posy - ((double)this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2) * bi.PixelHeight / cutImg.ActualHeight),
+                (int)((posx - (this.ActualWidth - cutImg.ActualWidth) / 2) * bi.PixelWidth / cutImg.ActualWidth),
+                (int)((posy - (this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2) * bi.PixelHeight / cutImg.ActualHeight),
                 (int)(realw * bi.PixelWidth / cutImg.ActualWidth), (int)(realh * bi.PixelHeight / cutImg.ActualHeight));
             Console.WriteLine(cutImg.Source.Width + " " + cutImg.Source.Height);
             CroppedBitmap cb = new CroppedBitmap(cutImg.Source as BitmapImage, region);
