@@ -340,7 +340,7 @@ namespace PQTimelineTool
             selected = sender as node;
             // Subtract the two fixed children, myLine and btAdd, to get the event's position in
             // myevents.
-            int index = myGrid.Children.IndexOf(sender as node) - 2;
+            int index = myGrid.Children.IndexOf(selected) - 2;
             NodeEditor editor = new NodeEditor(myevents[index]);
             editor.Margin = new Thickness(0,0,0,0);
             editor.fDelete = new DELETEMETHOD(Remove);

@@ -435,7 +435,7 @@ namespace PQTimelineTool
                 (int)((posy - (this.ActualHeight - myGrid.Margin.Top - myGrid.Margin.Bottom - cutImg.ActualHeight) / 2) * bi.PixelHeight / cutImg.ActualHeight),
                 (int)(realw * bi.PixelWidth / cutImg.ActualWidth), (int)(realh * bi.PixelHeight / cutImg.ActualHeight));
             Console.WriteLine(cutImg.Source.Width + " " + cutImg.Source.Height);
-            CroppedBitmap cb = new CroppedBitmap(cutImg.Source as BitmapImage, region);
+            CroppedBitmap cb = new CroppedBitmap(bi, region);
             PngBitmapEncoder pbe = new PngBitmapEncoder();
             pbe.Frames.Add(BitmapFrame.Create(cb));
             System.IO.MemoryStream stream = new MemoryStream();
