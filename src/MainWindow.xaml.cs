@@ -171,23 +171,23 @@ namespace PQTimelineTool
                 if (myGrid.Width > this.Width)
                 {
                     double offx = sv.HorizontalOffset;
-                    bool flag = false;
+                    bool mustScroll = false;
                     // Step the target offset by half a window until the selected node lies between
                     // the left edge and MinDis short of the right edge.
                     while (pos[curr] < offx)
                     {
                         offx -= this.Width / 2;
-                        flag = true;
+                        mustScroll = true;
                     }
                     while (pos[curr] > offx + this.Width - MinDis)
                     {
                         offx += this.Width / 2;
-                        flag = true;
+                        mustScroll = true;
                     }
                     // Keep the target inside the scrollable range, 0 to myGrid.Width minus the
                     // window width, so that the scroll timer below reaches it and stops.
                     offx = Math.Max(0, Math.Min(offx, myGrid.Width - this.Width));
-                    if (flag)
+                    if (mustScroll)
                     {
                         DispatcherTimer dt = new DispatcherTimer();
                         dt.Interval = TimeSpan.FromSeconds(0.01);

@@ -119,12 +119,12 @@ namespace PQTimelineTool
         private void NodeEditor_Loaded(object sender, RoutedEventArgs e)
         {
             //make sp at center when loaded
-            Grid myGrid = this.Parent as Grid;
+            Grid parentGrid = this.Parent as Grid;
             // The strip is placed relative to the parent's centre. The 460 is half of edGrid's 920
             // width, less 20, so the thumbnails overlap the editor's right edge by 20. Example:
             // parent width 1920 gives a left margin of 960 + 440 = 1400. The parent must be a
             // Grid.
-            sp.Margin = new Thickness(myGrid.ActualWidth / 2 +  460 - 20 , 0, 0, 0);
+            sp.Margin = new Thickness(parentGrid.ActualWidth / 2 +  460 - 20 , 0, 0, 0);
             myCalendar.DisplayDateChanged += Calendar_DisplayDateChanged;
         }
 
@@ -331,14 +331,14 @@ namespace PQTimelineTool
         private void btSave_MouseDown(object sender, MouseButtonEventArgs e)
         {
             DateTime dt;
-            bool flag = DateTime.TryParse(tbTime.Text, out dt);
+            bool isTimeValid = DateTime.TryParse(tbTime.Text, out dt);
             // Fields are copied into mevent before validation. When editing, mevent is the
             // caller's object, so a rejected save still leaves these changes in it.
-            if (flag) { mevent.dt = dt; };
+            if (isTimeValid) { mevent.dt = dt; }
             if (tbEvent.isEdited) mevent.title = tbEvent.Text;
             if (tbContent.isEdited) mevent.content = tbContent.Text;
             //if event is null
-            if (!flag || mevent.title == String.Empty || !tbEvent.isEdited)
+            if (!isTimeValid || mevent.title == String.Empty || !tbEvent.isEdited)
             {
                 System.Windows.MessageBox.Show("The event's time or title can not be null.");
                 return;
@@ -619,8 +619,8 @@ namespace PQTimelineTool
             // This walks up the XAML nesting: Image, StackPanel, overlay Grid, slot Grid.
             // Children[0] is the slot's picture.
             Image img = sender as Image;
-            StackPanel sp = img.Parent as StackPanel;
-            Grid deleteGrid = sp.Parent as Grid;
+            StackPanel buttonPanel = img.Parent as StackPanel;
+            Grid deleteGrid = buttonPanel.Parent as Grid;
             Grid imgGrid = deleteGrid.Parent as Grid;
             deleteGrid.Visibility = Visibility.Collapsed;
             Image imgBase = imgGrid.Children[0] as Image;
