@@ -123,8 +123,8 @@ namespace PQTimelineTool
                 double seconds = 1;
 
                 int dis = 200;
-                int months = 50;
-                int cls = 10;
+                int pxPerMonth = 50;
+                int closePxPerMonth = 10;
 
                 // The edited date may move the node, so nodes are reordered by the date kept in
                 // Tag before positions are reassigned.
@@ -135,10 +135,10 @@ namespace PQTimelineTool
                 {
                     // Same spacing rule as Arrange, starting at 200, so an edited timeline lands
                     // where a fresh Arrange would place it.
-                    int leap = ((((DateTime)nodes[i].Tag).Year - ((DateTime)nodes[i - 1].Tag).Year) * 12 + ((DateTime)nodes[i].Tag).Month) - ((DateTime)nodes[i - 1].Tag).Month;
-                    int rdis = leap * months;
+                    int monthGap = ((((DateTime)nodes[i].Tag).Year - ((DateTime)nodes[i - 1].Tag).Year) * 12 + ((DateTime)nodes[i].Tag).Month) - ((DateTime)nodes[i - 1].Tag).Month;
+                    int rdis = monthGap * pxPerMonth;
                     if (rdis < MinDis)
-                        rdis = MinDis + leap * cls;
+                        rdis = MinDis + monthGap * closePxPerMonth;
                     else if (rdis > this.Width / 2)
                         rdis = (int)(this.Width / 2);
                     dis += rdis;
@@ -277,16 +277,16 @@ namespace PQTimelineTool
             else
             {
                 int l = 200;
-                int months = 50;
-                int cls = 10;
+                int pxPerMonth = 50;
+                int closePxPerMonth = 10;
 
                 // Flipped for each event, so consecutive nodes get opposite values of the flag
                 // passed to node.
-                bool direct = true;
+                bool isDown = true;
 
                 for (int i = 0; i < myevents.Count; i++)
                 {
-                    node n = new node(myevents[i],direct);
+                    node n = new node(myevents[i],isDown);
                     myGrid.Children.Add(n);
                     n.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     n.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -304,10 +304,10 @@ namespace PQTimelineTool
                         // 3 months 150, and 12 months gives 600, capped to 512. myevents is sorted
                         // by date, so the difference is never negative.
                         int year = myevents[i].dt.Year - myevents[i - 1].dt.Year;
-                        int leap = year * 12 + myevents[i].dt.Month - myevents[i - 1].dt.Month;
-                        int rdis = leap * months;
+                        int monthGap = year * 12 + myevents[i].dt.Month - myevents[i - 1].dt.Month;
+                        int rdis = monthGap * pxPerMonth;
                         if (rdis < MinDis)
-                            rdis = MinDis + leap * cls;
+                            rdis = MinDis + monthGap * closePxPerMonth;
                         else if (rdis > this.Width / 2)
                             rdis = (int)(this.Width / 2);
                         l += rdis;
@@ -316,7 +316,7 @@ namespace PQTimelineTool
 
                     nodes.Add(n);
 
-                    direct = !direct;
+                    isDown = !isDown;
                 }
 
                 // The Add button sits 270 px past the last node.
