@@ -201,9 +201,9 @@ namespace PQTimelineTool
             {
                 // "Unicode" is UTF-16 little-endian, so one char gives two bytes with the low byte
                 // first.
-                Encoding gb = Encoding.GetEncoding("Unicode");
+                Encoding unicode = Encoding.GetEncoding("Unicode");
 
-                byte[] array = gb.GetBytes(input.Substring(index, 1));//取出指定位置的字符并转换为字节数组
+                byte[] array = unicode.GetBytes(input.Substring(index, 1));//取出指定位置的字符并转换为字节数组
 
                 // For example, 中 (U+4E2D) gives bytes 45 and 78, so 45 + 78 * 256 = 20013. That
                 // lies between 19968 and 40869.
